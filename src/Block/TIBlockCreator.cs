@@ -1,0 +1,12 @@
+namespace EVTARIX.Common
+{
+  /// <summary>
+  /// Write empty block mode.
+  /// </summary>
+  public enum WriteEmptyBlockMode
+  {
+    Default,
+    Skip,
+    Write,
+  }
+}
