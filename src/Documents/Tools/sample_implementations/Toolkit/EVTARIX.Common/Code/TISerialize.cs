@@ -290,7 +290,7 @@ namespace EVTARIX.Common
                 (
                         objElementRoot == null || 
                         objElementRoot.LocalName != "xml" || 
-                        objElementRoot.NamespaceURI != "http://www.to-increase.com/data/blocks" ||
+                        objElementRoot.NamespaceURI != TIBlockNames.BlocksNS ||
                         objElementRoot.ChildNodes.Count == 0
                 )
                     return;
@@ -303,7 +303,7 @@ namespace EVTARIX.Common
                 (
                         objElementRoot == null || 
                         objElementRoot.LocalName != "blocks" || 
-                        objElementRoot.NamespaceURI != "http://www.to-increase.com/data/blocks" ||
+                        objElementRoot.NamespaceURI != TIBlockNames.BlocksNS ||
                         objElementRoot.ChildNodes.Count == 0
                 )
                     return;
@@ -317,7 +317,7 @@ namespace EVTARIX.Common
                     (
                             objBlockNode.NodeType == XmlNodeType.Element && 
                             objBlockNode.LocalName == "block" && 
-                            objBlockNode.NamespaceURI == "http://www.to-increase.com/data/blocks" 
+                            objBlockNode.NamespaceURI == TIBlockNames.BlocksNS 
                     )
                     {
                         XmlElement objElementNode;
@@ -496,13 +496,13 @@ namespace EVTARIX.Common
             
             foreach (XmlNode objNode in objBlockNode.ChildNodes)
             {
-                if (objNode.NodeType == XmlNodeType.Element && objNode.LocalName == "members" && objNode.NamespaceURI == "http://www.to-increase.com/data/blocks")
+                if (objNode.NodeType == XmlNodeType.Element && objNode.LocalName == "members" && objNode.NamespaceURI == TIBlockNames.BlocksNS)
                 {
                     LoadFields(aobjProperties, objElement, objNode);
                     blnBlock = true;
                 }
                 
-                if (objNode.NodeType == XmlNodeType.Element && objNode.LocalName == "blocks" && objNode.NamespaceURI == "http://www.to-increase.com/data/blocks")
+                if (objNode.NodeType == XmlNodeType.Element && objNode.LocalName == "blocks" && objNode.NamespaceURI == TIBlockNames.BlocksNS)
                 {
                     LoadRelations(objBlockNode.GetAttribute("id"), aobjProperties, objElement, objNode);
                     blnBlock = true;
@@ -609,7 +609,7 @@ namespace EVTARIX.Common
             
             foreach (XmlNode objMemberNode in objMembersNode.ChildNodes)
             {
-                if (objMemberNode.NodeType == XmlNodeType.Element && objMemberNode.LocalName == "member" && objMemberNode.NamespaceURI == "http://www.to-increase.com/data/blocks")
+                if (objMemberNode.NodeType == XmlNodeType.Element && objMemberNode.LocalName == "member" && objMemberNode.NamespaceURI == TIBlockNames.BlocksNS)
                 {
                     objFieldNode = objMemberNode as XmlElement;
 
@@ -761,7 +761,7 @@ namespace EVTARIX.Common
 
             foreach (XmlNode objBlock in objBlocksNode.ChildNodes)
             {
-                if (objBlock.NodeType == XmlNodeType.Element && objBlock.LocalName == "block" && objBlock.NamespaceURI == "http://www.to-increase.com/data/blocks")
+                if (objBlock.NodeType == XmlNodeType.Element && objBlock.LocalName == "block" && objBlock.NamespaceURI == TIBlockNames.BlocksNS)
                 {
                     objBlockNode = objBlock as XmlElement;
                     
@@ -1167,7 +1167,7 @@ namespace EVTARIX.Common
             }
         }
         
-        private static void SaveValue(string strValue, string strContentType, XmlWriter objWriter)
+        internal static void SaveValue(string strValue, string strContentType, XmlWriter objWriter)
         {
             if (!string.IsNullOrEmpty(strContentType))
                 objWriter.WriteAttributeString("contenttype", strContentType);
@@ -1289,7 +1289,7 @@ namespace EVTARIX.Common
 
         private static bool IsRoot(XmlNode objNode)
         {
-            return objNode != null && objNode.LocalName == "xml" && objNode.NamespaceURI == "http://www.to-increase.com/data/blocks";
+            return objNode != null && objNode.LocalName == "xml" && objNode.NamespaceURI == TIBlockNames.BlocksNS;
         }
         
         private static XmlNode SearchRoot(XmlNode objNode)
