@@ -51,7 +51,7 @@ namespace EVTARIX.Common
         [SuppressMessage("Microsoft.Design", "CA1059:MembersShouldNotExposeCertainConcreteTypes", MessageId = "System.Xml.XmlNode")]
         public static bool ProcessInclude(XmlDocument document, bool remove)
         {
-            bool processed = CompressInclude(document, remove) || EncodeInclude(document, remove) || IncludeInclude(document, remove);
+            bool processed = CompressInclude(document, remove) | EncodeInclude(document, remove) | IncludeInclude(document, remove);
 
             return (processed);
         }
@@ -65,7 +65,7 @@ namespace EVTARIX.Common
         [SuppressMessage("Microsoft.Design", "CA1059:MembersShouldNotExposeCertainConcreteTypes", MessageId = "System.Xml.XmlNode")]
         public static bool DeprocessInclude(XmlDocument document)
         {
-            bool processed = DecompressInclude(document) || DecodeInclude(document) || ExcludeInclude(document);
+            bool processed = DecompressInclude(document) | DecodeInclude(document) | ExcludeInclude(document);
 
             return (processed);
         }
@@ -266,12 +266,12 @@ namespace EVTARIX.Common
                         byte[] bufferFile = File.ReadAllBytes(fileName);
                         deflateCompressed.Write(bufferFile, 0, bufferFile.Length);
                         deflateCompressed.Flush();
-                        memoryStreamCompressed.Position = 0;
-                        // convert to Base64
-                        string encoded = Convert.ToBase64String(memoryStreamCompressed.ToArray());
-                        fileXml.Write(encoded);
-                        fileXml.Flush();
                     }
+                    memoryStreamCompressed.Position = 0;
+                    // convert to Base64
+                    string encoded = Convert.ToBase64String(memoryStreamCompressed.ToArray());
+                    fileXml.Write(encoded);
+                    fileXml.Flush();
                 }
             }
 
