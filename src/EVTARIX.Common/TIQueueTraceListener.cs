@@ -289,7 +289,7 @@ namespace EVTARIX.Common
 			objMessage.AppendFormat("<source><![CDATA[{0}]]></source>", source);
 			// <category>default</category>
 			objMessage.AppendFormat("<category>{0}</category>", DEFAULTCATEGORY);
-			objMessage.AppendFormat("<stack>{0}</stack>", eventCache.Callstack);
+			objMessage.AppendFormat("<stack><![CDATA[{0}]]></stack>", eventCache.Callstack);
 			objMessage.Append("</trace>");
 			return objMessage.ToString();		
 		}
