@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using EVTARIX.Common;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 public class FolderZipTests
@@ -54,6 +55,26 @@ public class FolderZipTests
                 Assert.Throws<System.Xml.XmlException>(() => XDocument.Load(Path.Combine(raw, name)));
                 Assert.True(XNode.DeepEquals(XDocument.Load(Path.Combine(source.Path, name)), XDocument.Load(Path.Combine(plain, name))));
             }
+        }
+    }
+
+    [Fact]
+    public void EntriesOutsideTheFolderAreNotWritten()
+    {
+        using (var target = new TempFolder())
+        {
+            string zip = Path.Combine(target.Path, "parent.zip");
+            using (var zipStream = new ZipOutputStream(File.Create(zip)))
+            {
+                zipStream.PutNextEntry(new ZipEntry("../outside.xml"));
+                byte[] text = System.Text.Encoding.UTF8.GetBytes("<root/>");
+                zipStream.Write(text, 0, text.Length);
+            }
+            string output = Path.Combine(target.Path, "out", "in");
+
+            Assert.Throws<InvalidDataException>(() => TIZip.ZipFileToFolder(zip, output));
+            Assert.Throws<InvalidDataException>(() => TIZip.ZipFileToFolder(zip, output, "the key"));
+            Assert.False(File.Exists(Path.Combine(target.Path, "out", "outside.xml")));
         }
     }
 

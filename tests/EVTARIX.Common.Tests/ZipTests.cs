@@ -85,6 +85,11 @@ public class ZipTests
 
         Assert.True(TIZip.DecompressXml(document));
         Assert.Equal("<root><part><a>1</a><b /></part><keep pack=\"other\">x</keep></root>", document.OuterXml);
+
+        document.LoadXml("<root><part pack='compress'/></root>");
+        Assert.True(TIZip.CompressXml(document));
+        Assert.True(TIZip.DecompressXml(document));
+        Assert.Equal(string.Empty, document.DocumentElement.FirstChild.InnerXml);
     }
 
     [Fact]

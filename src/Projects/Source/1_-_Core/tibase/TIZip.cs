@@ -430,7 +430,7 @@ namespace EVTARIX.Common
             if (element == null) return;
             if (element.GetAttribute(ContentAttribute) == TIZip.Zip)
             {
-                string xml = TIZip.DecompressString(element.InnerText);
+                string xml = TIZip.DecompressString(element.InnerText) ?? string.Empty;
                 if (xml.StartsWith("<?", StringComparison.OrdinalIgnoreCase))
                 {
                     int i = xml.IndexOf("?>", StringComparison.OrdinalIgnoreCase);
@@ -931,6 +931,8 @@ namespace EVTARIX.Common
                 {
                     string directory = Path.Combine(folder, Path.GetDirectoryName(entry.Name));
                     string fileName = Path.Combine(directory, Path.GetFileName(entry.Name));
+                    if (!(Path.GetFullPath(fileName) + Path.DirectorySeparatorChar).StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                        throw new InvalidDataException("Entry '" + entry.Name + "' lies outside folder '" + folder + "'");
                     if (!Directory.Exists(directory))
                         Directory.CreateDirectory(directory);
 
@@ -1000,6 +1002,8 @@ namespace EVTARIX.Common
                 {
                     string directory = Path.Combine(folder, Path.GetDirectoryName(entry.Name));
                     string fileName = Path.Combine(directory, Path.GetFileName(entry.Name));
+                    if (!(Path.GetFullPath(fileName) + Path.DirectorySeparatorChar).StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                        throw new InvalidDataException("Entry '" + entry.Name + "' lies outside folder '" + folder + "'");
                     if (!Directory.Exists(directory))
                         Directory.CreateDirectory(directory);
 
