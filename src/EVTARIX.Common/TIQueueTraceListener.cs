@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Messaging;
+using System.Security;
 using System.Text;
 using System.Threading;
 
@@ -47,6 +48,11 @@ namespace EVTARIX.Common
 		/// MessageQueue to use
 		/// </summary>
 		private MessageQueue mobjQueue = null;
+
+		/// <summary>
+		/// Queue handed to the constructor, as a configuration hands in its initializeData
+		/// </summary>
+		private string mstrInitializeData = null;
 		
 		#endregion
 
@@ -60,12 +66,13 @@ namespace EVTARIX.Common
 		}
 
 		/// <summary>
-		/// Constructor with name
+		/// Constructor with name; a configuration calls it with its initializeData, the queue to use
 		/// </summary>
-		/// <param name="name">Name of the listener</param>
+		/// <param name="name">Name of the listener, and the queue to use</param>
 		public TIQueueTraceListener(string name)
 			: base (name)
 		{
+			mstrInitializeData = name;
 		}
 		#endregion
 		
@@ -138,7 +145,7 @@ namespace EVTARIX.Common
 		/// <param name="args">An object array containing zero or more objects to format.</param>
 		public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string format, params object[] args)
 		{
-			this.WriteMessageToQueue(CreateXmlTraceMessage(eventCache, source, eventType, id, string.Format(CultureInfo.InvariantCulture, format, args)));
+			this.WriteMessageToQueue(CreateXmlTraceMessage(eventCache, source, eventType, id, (args != null) ? string.Format(CultureInfo.InvariantCulture, format, args) : format));
 		}
 
 		/// <param name="eventCache">A System.Diagnostics.TraceEventCache object that contains the current process ID, thread ID, and stack trace information.</param>
@@ -252,12 +259,12 @@ namespace EVTARIX.Common
 		{
 			StringBuilder objMessage = new StringBuilder();
 			objMessage.AppendFormat("<trace pid='{0}' tid='{1}' type='Information'>", Process.GetCurrentProcess().Id, Thread.CurrentThread.ManagedThreadId);
-			objMessage.AppendFormat("<message><![CDATA[{0}]]></message>", strMessage??"no message specified");
+			objMessage.AppendFormat("<message><![CDATA[{0}]]></message>", EscapeCData(strMessage??"no message specified"));
 			if (!string.IsNullOrEmpty(strDetailMessage))
 			{
-				objMessage.AppendFormat("<message><![CDATA[{0}]]></message>", strDetailMessage);
+				objMessage.AppendFormat("<message><![CDATA[{0}]]></message>", EscapeCData(strDetailMessage));
 			}
-			objMessage.AppendFormat("<category>{0}</category>", strCategory);
+			objMessage.AppendFormat("<category>{0}</category>", SecurityElement.Escape(strCategory));
 			objMessage.Append("</trace>");
 			return objMessage.ToString();		
 		}
@@ -283,15 +290,25 @@ namespace EVTARIX.Common
 			{
 				foreach (object item in data)
 				{
-					objMessage.AppendFormat("<data><![CDATA[{0}]]></data>", item.ToString());
+					objMessage.AppendFormat("<data><![CDATA[{0}]]></data>", EscapeCData(item));
 				}
 			}
-			objMessage.AppendFormat("<source><![CDATA[{0}]]></source>", source);
+			objMessage.AppendFormat("<source><![CDATA[{0}]]></source>", EscapeCData(source));
 			// <category>default</category>
 			objMessage.AppendFormat("<category>{0}</category>", DEFAULTCATEGORY);
 			objMessage.AppendFormat("<stack><![CDATA[{0}]]></stack>", eventCache.Callstack);
 			objMessage.Append("</trace>");
 			return objMessage.ToString();		
+		}
+
+		/// <summary>
+		/// Text of the value, empty for null, with each CDATA terminator split so it stays inside its CDATA section
+		/// </summary>
+		/// <param name="objValue">Value to write</param>
+		/// <returns></returns>
+		private static string EscapeCData(object objValue)
+		{
+			return Convert.ToString(objValue, CultureInfo.CurrentCulture).Replace("]]>", "]]]]><![CDATA[>");
 		}
 
 		/// <summary>
@@ -310,7 +327,7 @@ namespace EVTARIX.Common
 		}
 
 		/// <summary>
-		/// Opens the queue specified in the initialize data attribute.
+		/// Opens the queue specified in the initialize data attribute, or handed to the constructor.
 		/// Local .\private$\tracequeue if none is specified
 		/// Sets up the formatter as an ActiveX formatter
 		/// </summary>
@@ -318,7 +335,7 @@ namespace EVTARIX.Common
 		{
 			if (mobjQueue == null)
 			{
-				string strInitializeData = this.Attributes["initializeData"] ?? @".\private$\tracequeue";
+				string strInitializeData = this.Attributes["initializeData"] ?? mstrInitializeData ?? @".\private$\tracequeue";
 				if (!strInitializeData.StartsWith("DIRECT=", StringComparison.OrdinalIgnoreCase))
 				{
 					strInitializeData = "DIRECT=OS:" + strInitializeData;

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Messaging;
 using System.Xml;
 using EVTARIX.Common;
@@ -22,11 +23,14 @@ public class QueueTraceListenerTests
         string path = @"FormatName:DIRECT=OS:.\private$\tracequeue";
         var source = new TraceSource("orders", SourceLevels.All);
         source.Listeners.Clear();
-        source.Listeners.Add(new TIQueueTraceListener("queue"));
+        source.Listeners.Add(new TIQueueTraceListener { Name = "queue" });
 
         source.TraceEvent(TraceEventType.Warning, 7, "value {0}", 42);
         source.TraceData(TraceEventType.Information, 8, "first", 2);
         source.Listeners["queue"].WriteLine("hello", "billing");
+        source.TraceEvent(TraceEventType.Information, 11, "plain {text}", null);
+        source.TraceData(TraceEventType.Information, 9, "first", null);
+        source.TraceEvent(TraceEventType.Information, 10, null);
         source.Close();
 
         XmlElement trace = Receive(path);
@@ -45,6 +49,10 @@ public class QueueTraceListenerTests
         trace = Receive(path);
         Assert.Equal("hello", trace["message"].InnerText);
         Assert.Equal("billing", trace["category"].InnerText);
+
+        Assert.Equal("plain {text}", Receive(path)["data"].InnerText);
+        Assert.Equal(new[] { "first", "" }, Receive(path).SelectNodes("data").Cast<XmlNode>().Select(d => d.InnerText));
+        Assert.Equal(string.Empty, Receive(path)["data"].InnerText);
     }
 
     [Fact]
@@ -59,5 +67,9 @@ public class QueueTraceListenerTests
         XmlElement trace = Receive("FormatName:DIRECT=OS:" + queueName);
         XmlNodeList messages = trace.SelectNodes("message");
         Assert.Equal(new[] { "broken", "details" }, new[] { messages[0].InnerText, messages[1].InnerText });
+
+        // A configuration hands initializeData to the constructor that takes a string.
+        new TIQueueTraceListener(queueName).Fail("configured");
+        Assert.Equal("configured", Receive("FormatName:DIRECT=OS:" + queueName)["message"].InnerText);
     }
 }
