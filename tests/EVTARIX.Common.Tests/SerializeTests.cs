@@ -155,6 +155,31 @@ public class SerializeTests
     }
 
     [Fact]
+    public void NullInARelationArrayIsLeftOutInBothFormats()
+    {
+        Order order = NewOrder();
+        order.Lines = new Line[] { new Line { Item = "bolt" }, null };
+
+        Assert.Equal(new[] { "bolt" }, ((Order)TISerialize.Load(typeof(Order), TISerialize.Save(order))).Lines.Select(l => l.Item));
+        Assert.Equal(new[] { "bolt" }, ((Order)TISerialize.Load(typeof(Order), TISerialize.Save(order, Ns).Root, Ns)).Lines.Select(l => l.Item));
+    }
+
+    [Fact]
+    public void WriteDefaultsWritesANullArrayFieldAsNull()
+    {
+        TISerialize.WriteDefaults = true;
+        try
+        {
+            XElement block = TISerialize.Save(new Order { Name = "n" }, Ns).Root.Element(XName.Get("order", Ns));
+            Assert.Equal("true", block.Element(XName.Get("tags", Ns)).Attribute("null").Value);
+        }
+        finally
+        {
+            TISerialize.WriteDefaults = false;
+        }
+    }
+
+    [Fact]
     public void PlainXmlArrayUsesThePluralName()
     {
         XDocument document = TISerialize.Save(new[] { new Line { Item = "a" }, new Line { Item = "b" } }, Ns);

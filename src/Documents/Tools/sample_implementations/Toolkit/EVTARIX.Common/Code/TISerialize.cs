@@ -1123,7 +1123,7 @@ namespace EVTARIX.Common
                 if (blnSave)
                 {
                     objWriter.WriteStartElement(objFieldInfo.Id);
-                    if (objComparable != null || blnArray)
+                    if (objComparable != null || objTheArray != null)
                     {
                         string strContentType = objFieldInfo.ContentType;
                         
@@ -1235,7 +1235,7 @@ namespace EVTARIX.Common
                     if (aobjArray != null && aobjArray.Length != 0)
                     {
                         foreach (var item in aobjArray)
-                            SaveBlock(item.GetType(), item, objBlockWriter, objRelationInfo.Id, ref blnFirst, blnEmptyBlock);
+                            SaveBlock(item != null ? item.GetType() : objObjectType, item, objBlockWriter, objRelationInfo.Id, ref blnFirst, blnEmptyBlock);
                     }
                     else
                         SaveBlock(objObjectType, null, objBlockWriter, objRelationInfo.Id, ref blnFirst, blnEmptyBlock);
@@ -1273,7 +1273,7 @@ namespace EVTARIX.Common
                         if (aobjArray != null)
                         {
                             foreach (var item in aobjArray)
-                                Save(item.GetType(), item, objWriter, null);
+                                Save(item != null ? item.GetType() : objProperty.PropertyType.GetElementType(), item, objWriter, null);
                         }
                         objWriter.WriteEndElement();
                     }
@@ -1346,7 +1346,7 @@ namespace EVTARIX.Common
         private static Type sobjStringType               = typeof ( String );
         private static Type sobjIntType                  = typeof ( Int32 );
         
-        private static IDictionary<string, ConstructorInfo>  sobjConstructors = new Dictionary<string, ConstructorInfo> ( StringComparer.Ordinal );
+        private static IDictionary<string, ConstructorInfo>  sobjConstructors = new System.Collections.Concurrent.ConcurrentDictionary<string, ConstructorInfo> ( StringComparer.Ordinal );
 
         private static bool sblnWriteEmptyBlocks = false;
         private static bool sblnWriteDefaults    = false;
