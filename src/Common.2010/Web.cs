@@ -68,7 +68,7 @@ namespace EVTARIX.Common {
 		public static bool ViewStateSet(TraceSwitch traceSwitch, System.Web.UI.StateBag viewState, string className, string propertyName, int value) {
 			TIDiagnostics.TraceLine(traceSwitch, TraceLevel.Verbose, className+".set_"+propertyName+"("+value+")");
 			try {
-				bool blnRetValue=true;
+				bool blnRetValue=(viewState!=null);
 				if (viewState!=null) {
 					object objValue=viewState[propertyName];
 					if (objValue!=null)
@@ -107,7 +107,7 @@ namespace EVTARIX.Common {
 		public static bool ViewStateSet(TraceSwitch traceSwitch, System.Web.UI.StateBag viewState, string className, string propertyName, bool value) {
 			TIDiagnostics.TraceLine(traceSwitch, TraceLevel.Verbose, className+".set_"+propertyName+"("+(value?"true":"false")+")");
 			try {
-				bool blnRetValue=true;
+				bool blnRetValue=(viewState!=null);
 				if (viewState!=null) {
 					object objValue=viewState[propertyName];
 					if (objValue!=null)

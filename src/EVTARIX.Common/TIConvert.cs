@@ -66,12 +66,12 @@ namespace EVTARIX.Common
 
 					case "System.Int32":
 					case "System.Int64":
-						result = value.ToString();
+						result = Convert.ToString(value, CultureInfo.InvariantCulture);
 						break;
 
 					case "System.Decimal":
 					case "System.Double":
-						result = value.ToString().Replace(',', '.');
+						result = Convert.ToString(value, CultureInfo.InvariantCulture).Replace(',', '.');
 						break;
 
 					case "System.DateTime":
@@ -460,8 +460,8 @@ namespace EVTARIX.Common
 						case "System.DateTime":
 						{
 							DateTime dt;
-							DateTime.TryParse(value, out dt);
-							internalValue = dt;
+							if (DateTime.TryParse(value, out dt))
+								internalValue = dt;
 						}
 						break;
 
