@@ -916,6 +916,18 @@ namespace EVTARIX.Common
         }
 
         /// <summary>
+        /// Throws when the file of an archive entry lies outside the folder it is extracted to.
+        /// </summary>
+        /// <param name="fileName">The file the entry is written to.</param>
+        /// <param name="folder">The folder.</param>
+        /// <param name="entryName">The name of the entry.</param>
+        private static void CheckInFolder(string fileName, string folder, string entryName)
+        {
+            if (!(Path.GetFullPath(fileName) + Path.DirectorySeparatorChar).StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                throw new InvalidDataException("Entry '" + entryName + "' lies outside folder '" + folder + "'");
+        }
+
+        /// <summary>
         /// Zips the file to folder.
         /// </summary>
         /// <param name="zipFile">The zip file.</param>
@@ -931,8 +943,7 @@ namespace EVTARIX.Common
                 {
                     string directory = Path.Combine(folder, Path.GetDirectoryName(entry.Name));
                     string fileName = Path.Combine(directory, Path.GetFileName(entry.Name));
-                    if (!(Path.GetFullPath(fileName) + Path.DirectorySeparatorChar).StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
-                        throw new InvalidDataException("Entry '" + entry.Name + "' lies outside folder '" + folder + "'");
+                    CheckInFolder(fileName, folder, entry.Name);
                     if (!Directory.Exists(directory))
                         Directory.CreateDirectory(directory);
 
@@ -1002,8 +1013,7 @@ namespace EVTARIX.Common
                 {
                     string directory = Path.Combine(folder, Path.GetDirectoryName(entry.Name));
                     string fileName = Path.Combine(directory, Path.GetFileName(entry.Name));
-                    if (!(Path.GetFullPath(fileName) + Path.DirectorySeparatorChar).StartsWith(Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
-                        throw new InvalidDataException("Entry '" + entry.Name + "' lies outside folder '" + folder + "'");
+                    CheckInFolder(fileName, folder, entry.Name);
                     if (!Directory.Exists(directory))
                         Directory.CreateDirectory(directory);
 
