@@ -313,9 +313,7 @@ namespace EVTARIX.Common
 
             if (element.GetAttribute(ContentAttribute) == TIZip.Zip)
             {
-                byte[] decompressed = null;
-                string compressed = element.InnerText;
-                decompressed = TIZip.UnZipBytes(Convert.FromBase64String(compressed));
+                byte[] decompressed = TIZip.UnZipBytes(Convert.FromBase64String(element.InnerText));
 
                 string fileName = string.Empty;
                 if (decompressed != null)
@@ -625,9 +623,7 @@ namespace EVTARIX.Common
 
             bool changed = false;
 
-            byte[] expanded = null;
-            string compressed = element.InnerText;
-            expanded = Convert.FromBase64String(compressed);
+            byte[] expanded = Convert.FromBase64String(element.InnerText);
 
             string fileName = string.Empty;
             if (expanded != null)
@@ -844,7 +840,7 @@ namespace EVTARIX.Common
                     using (fileStream = File.OpenRead(fullFileNames[i]))
                     {
                         buffer = new byte[fileStream.Length];
-                        fileStream.Read(buffer, 0, (int)buffer.Length);
+                        fileStream.Read(buffer, 0, buffer.Length);
                     }
 
                     crcMaker.Reset();
@@ -897,7 +893,7 @@ namespace EVTARIX.Common
                     using (FileStream fileStream = File.OpenRead(tempFileName))
                     {
                         buffer = new byte[fileStream.Length];
-                        fileStream.Read(buffer, 0, (int)buffer.Length);
+                        fileStream.Read(buffer, 0, buffer.Length);
                     }
 
                     crcMaker.Reset();
@@ -954,21 +950,18 @@ namespace EVTARIX.Common
                             var attributes = File.GetAttributes(fileName);
                             if ((attributes & FileAttributes.ReadOnly) > 0)
                             {
-                                var temp1 = (int)attributes ^ (int)FileAttributes.ReadOnly;
-                                attributes = (FileAttributes)temp1;
-                                File.SetAttributes(fileName, (FileAttributes)temp1);
+                                attributes ^= FileAttributes.ReadOnly;
+                                File.SetAttributes(fileName, attributes);
                             }
                             if ((attributes & FileAttributes.System) > 0)
                             {
-                                var temp2 = (int)attributes ^ (int)FileAttributes.System;
-                                attributes = (FileAttributes)temp2;
-                                File.SetAttributes(fileName, (FileAttributes)temp2);
+                                attributes ^= FileAttributes.System;
+                                File.SetAttributes(fileName, attributes);
                             }
                             if ((attributes & FileAttributes.Hidden) > 0)
                             {
-                                var temp3 = (int)attributes ^ (int)FileAttributes.Hidden;
-                                attributes = (FileAttributes)temp3;
-                                File.SetAttributes(fileName, (FileAttributes)temp3);
+                                attributes ^= FileAttributes.Hidden;
+                                File.SetAttributes(fileName, attributes);
                             }
                         }
                         using (FileStream fileStream = File.Create(fileName))
@@ -1024,21 +1017,18 @@ namespace EVTARIX.Common
                             var attributes = File.GetAttributes(fileName);
                             if ((attributes & FileAttributes.ReadOnly) > 0)
                             {
-                                var temp1 = (int)attributes ^ (int)FileAttributes.ReadOnly;
-                                attributes = (FileAttributes)temp1;
-                                File.SetAttributes(fileName, (FileAttributes)temp1);
+                                attributes ^= FileAttributes.ReadOnly;
+                                File.SetAttributes(fileName, attributes);
                             }
                             if ((attributes & FileAttributes.System) > 0)
                             {
-                                var temp2 = (int)attributes ^ (int)FileAttributes.System;
-                                attributes = (FileAttributes)temp2;
-                                File.SetAttributes(fileName, (FileAttributes)temp2);
+                                attributes ^= FileAttributes.System;
+                                File.SetAttributes(fileName, attributes);
                             }
                             if ((attributes & FileAttributes.Hidden) > 0)
                             {
-                                var temp3 = (int)attributes ^ (int)FileAttributes.Hidden;
-                                attributes = (FileAttributes)temp3;
-                                File.SetAttributes(fileName, (FileAttributes)temp3);
+                                attributes ^= FileAttributes.Hidden;
+                                File.SetAttributes(fileName, attributes);
                             }
                         }
                         using (FileStream fileStream = File.Create(fileName))
@@ -1117,7 +1107,7 @@ namespace EVTARIX.Common
         }
         #endregion
 
-        #region Interal Helpers
+        #region Internal Helpers
         [SuppressMessage("Microsoft.Usage", "CA2202:Do not dispose objects multiple times")]
         public static byte[] ZipBytes(byte[] content, string name)
         {
@@ -1129,11 +1119,8 @@ namespace EVTARIX.Common
             {
                 using (var zipCompress = new ZipOutputStream(msCompress))
                 {
-                    ZipEntry entry = null;
-                    Crc32 crcMaker = null;
-
-                    entry = new ZipEntry(name);
-                    crcMaker = new Crc32();
+                    ZipEntry entry = new ZipEntry(name);
+                    Crc32 crcMaker = new Crc32();
 
                     zipCompress.SetLevel(9);
                     entry.DateTime = DateTime.Now;
