@@ -212,8 +212,8 @@ namespace EVTARIX.Common
                     writer.WriteStartElement(idOfDocument, componentNamespace);
             }
 
-            foreach (object component2 in components)
-                Save(componentType, component2, writer, string.IsNullOrEmpty(idOfDocument) ? componentNamespace : null);
+            foreach (object element in components)
+                Save(componentType, element, writer, string.IsNullOrEmpty(idOfDocument) ? componentNamespace : null);
             
             if (!string.IsNullOrEmpty(idOfDocument) || !string.IsNullOrEmpty(pluralIdOfBlock))
                 writer.WriteEndElement();
@@ -482,7 +482,7 @@ namespace EVTARIX.Common
                 {
                     ConstructorInfo objSubclassConstructor;
                     
-                    objSubclassConstructor = FindSubclassContructor(objElementType, strBlockId);
+                    objSubclassConstructor = FindSubclassConstructor(objElementType, strBlockId);
                     
                     if (objSubclassConstructor != null)
                         objConstructor = objSubclassConstructor;
@@ -533,7 +533,7 @@ namespace EVTARIX.Common
                 {
                     ConstructorInfo objSubclassConstructor;
                     
-                    objSubclassConstructor = FindSubclassContructor(objElementType, strBlockId);
+                    objSubclassConstructor = FindSubclassConstructor(objElementType, strBlockId);
                     
                     if (objSubclassConstructor != null)
                         objConstructor = objSubclassConstructor;
@@ -563,7 +563,7 @@ namespace EVTARIX.Common
             return blnBlock;
         }
         
-        private static ConstructorInfo FindSubclassContructor(Type objElementType, string strBlockId)
+        private static ConstructorInfo FindSubclassConstructor(Type objElementType, string strBlockId)
         {
             if (!sobjConstructors.ContainsKey(strBlockId))
             {
@@ -575,12 +575,12 @@ namespace EVTARIX.Common
                         objSubclassConstructor = null;
 
                         Assembly objAssembly;
-                        Type [ ] objsubclassTypes;
+                        Type [ ] aobjTypes;
 
                         objAssembly    = objElementType.Assembly;
-                        objsubclassTypes = objAssembly.GetTypes();
+                        aobjTypes = objAssembly.GetTypes();
                         
-                        foreach (Type objSubclassType in objsubclassTypes)
+                        foreach (Type objSubclassType in aobjTypes)
                             if (objSubclassType.IsSubclassOf(objElementType))
                             {
                                 object[] aobjAttributes = objSubclassType.GetCustomAttributes(sobjTIBlockAttributeType, true);
