@@ -38,7 +38,7 @@ namespace EVTARIX.Common
 		/// <summary>
 		/// System.Object type, from .NET Framework.
 		/// </summary>
-		static private Type sObjObjectType = typeof (object);
+		static private Type sobjObjectType = typeof (object);
 
 		#endregion Private Members
 
@@ -422,7 +422,7 @@ namespace EVTARIX.Common
 					switch (type)
 					{
 						case "System.Boolean":
-							internalValue = (string.Compare(value, "true", StringComparison.OrdinalIgnoreCase) == 0) ? true : false;
+							internalValue = string.Compare(value, "true", StringComparison.OrdinalIgnoreCase) == 0;
 							break;
 
 						case "System.Int32":
@@ -688,7 +688,7 @@ namespace EVTARIX.Common
 					return sobjDoubleType;
 
 				case "Object":
-					return sObjObjectType;
+					return sobjObjectType;
 			}
 
 			// It sure isn't the right type if we got through those statements...
