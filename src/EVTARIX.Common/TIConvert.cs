@@ -66,12 +66,9 @@ namespace EVTARIX.Common
 
 					case "System.Int32":
 					case "System.Int64":
-						result = Convert.ToString(value, CultureInfo.InvariantCulture);
-						break;
-
 					case "System.Decimal":
 					case "System.Double":
-						result = Convert.ToString(value, CultureInfo.InvariantCulture).Replace(',', '.');
+						result = Convert.ToString(value, CultureInfo.InvariantCulture);
 						break;
 
 					case "System.DateTime":
